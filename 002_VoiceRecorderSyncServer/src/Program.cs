@@ -1,0 +1,106 @@
+using System;
+using System.Linq;
+using System.ServiceModel;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.ServiceModel.Description;
+using Quadezo.Library;
+using System.Net;
+
+namespace VoiceRecorder.SyncServer
+{
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    public class Program : ISyncServer
+    {
+        static ConfigWindow _config;
+        string _folder = CurrentConfig.RootFolder;
+        internal static ServerConfiguration CurrentConfig
+        {
+            get;
+            set;
+        }
+        internal static string HostName
+        {
+            get;
+            private set;
+        }
+
+        public Program()
+        {
+            _folder = CurrentConfig.RootFolder;
+        }
+
+        [STAThread]
+        static void Main()
+        {
+            try
+            {
+                HostName = Dns.GetHostName();
+                CurrentConfig = ServerConfiguration.Load();
+                new TaskbarIconHost();
+                ServiceHost serviceHost = new ServiceHost(typeof(Program));
+                ServiceMetadataBehavior smb = new ServiceMetadataBehavior();
+                {
+                    smb.HttpGetEnabled = true;
+                    smb.HttpGetUrl = new Uri("http://localhost/sync/wsdl");
+                }
+                serviceHost.Description.Behaviors.Add(smb);
+                BasicHttpBinding interopBinding = new BasicHttpBinding(BasicHttpSecurityMode.None);
+                interopBinding.MaxBufferSize = int.MaxValue;
+                interopBinding.MaxReceivedMessageSize = int.MaxValue;
+                interopBinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+
+                serviceHost.AddServiceEndpoint(typeof(ISyncServer), interopBinding, "http://localhost/sync");
+                serviceHost.Open();
+                _config = new ConfigWindow();
+                _config.Show();
+
+                System.Windows.Forms.Application.Run();
+            }
+            catch (Exception ex)
+            {
+                var app = new System.Windows.Application();
+                app.Run(new InformationWindow(ex.Message));
+            }
+        }
+        public void Test()
+        {
+        }
+
+        public void Sync(string file_name, byte[] data)
+        {
+            string path = _folder + @"\" + file_name.Replace(' ', '_').Replace(':', '_') + ".wav";
+            string basePath = Path.GetFullPath(_folder + @"\");
+            if (!basePath.EndsWith(@"\"))
+            {
+                basePath += @"\";
+            }
+            string fullPath = Path.GetFullPath(path);
+            if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ArgumentException("The file name must refer to a file inside the sync folder.", "file_name");
+            }
+            var fs = File.Open(fullPath, FileMode.Append);
+            fs.Write(data, 0, data.Length);
+            fs.Close();
+        }
+
+        public void SetSyncFolder(string folder)
+        {
+            CurrentConfig.RootFolder = folder;
+        }
+
+        internal static void ShowOptions()
+        {
+            _config.Left = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right - _config.Width;
+            _config.Top = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom - _config.Height;
+            _config.Opacity = 1;
+        }
+
+        public void Sync2(string filename, int sequence, byte[] data)
+        {
+        }
+
+    }
+}
