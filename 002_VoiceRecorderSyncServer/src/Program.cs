@@ -70,6 +70,17 @@ namespace VoiceRecorder.SyncServer
 
         public void Sync(string file_name, byte[] data)
         {
+            WriteToSyncFile(file_name, data, FileMode.Append);
+        }
+
+        // Chunk 0 starts the recording afresh; every later chunk is appended to it.
+        public void Sync2(string filename, int sequence, byte[] data)
+        {
+            WriteToSyncFile(filename, data, sequence == 0 ? FileMode.Create : FileMode.Append);
+        }
+
+        private void WriteToSyncFile(string file_name, byte[] data, FileMode mode)
+        {
             string path = _folder + @"\" + file_name.Replace(' ', '_').Replace(':', '_') + ".wav";
             string basePath = Path.GetFullPath(_folder + @"\");
             if (!basePath.EndsWith(@"\"))
@@ -81,7 +92,7 @@ namespace VoiceRecorder.SyncServer
             {
                 throw new ArgumentException("The file name must refer to a file inside the sync folder.", "file_name");
             }
-            var fs = File.Open(fullPath, FileMode.Append);
+            var fs = File.Open(fullPath, mode);
             fs.Write(data, 0, data.Length);
             fs.Close();
         }
@@ -96,10 +107,6 @@ namespace VoiceRecorder.SyncServer
             _config.Left = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right - _config.Width;
             _config.Top = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom - _config.Height;
             _config.Opacity = 1;
-        }
-
-        public void Sync2(string filename, int sequence, byte[] data)
-        {
         }
 
     }
