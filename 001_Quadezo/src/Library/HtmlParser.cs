@@ -49,9 +49,8 @@ namespace Quadezo.Library
                     var name = tag.Substring(0, i);
                     this.TagName = name.ToUpper();
                     this.TagType = TagTypeCode.StartElement;
-                    // Replace removes every occurrence of the name, not just the leading one, so
-                    // an attribute value that contains the name loses it too.
-                    this.Text = tag.Replace(name, "").Trim();
+                    // Only the leading name goes; the rest is the tag's attributes.
+                    this.Text = tag.Substring(name.Length).Trim();
                 }
             }
             else // a free text
@@ -161,9 +160,9 @@ namespace Quadezo.Library
                     if (i > 0)
                     {
                         var name = attr.Substring(0, i).ToUpper();
-                        // Both name and value come out upper-cased, and the surrounding quotes are
-                        // kept in the value, so href="a" gives "\"A\"".
-                        var value = attr.ToUpper().Replace(name, "").Trim().TrimStart('=');
+                        // The name is upper-cased as the collection's key; the value is the text
+                        // after the '=', as written, its quotes already dropped by SplitWithQuotes.
+                        var value = attr.Substring(i + 1);
 
                         if (!string.IsNullOrEmpty(value))
                             this.Attributes.Add(name, new HtmlAttribute(name, value));
@@ -396,9 +395,9 @@ namespace Quadezo.Library
                             // open script
                             else if (_string_tag.ToLower().StartsWith("<script"))
                                 in_script = true;
-                            // open comment
+                            // open comment, unless it closes in the same tag
                             else if (_string_tag.ToLower().StartsWith("<!--"))
-                                in_comment = true;
+                                in_comment = !_string_tag.EndsWith("-->");
                             // tag not in comment or script
                             else if (!in_script && !in_comment && !string.IsNullOrEmpty(string_tag.Trim()))
                                 tags.Enqueue(_string_tag.Trim());
@@ -423,10 +422,10 @@ namespace Quadezo.Library
         /// </summary>
         public HtmlElement FindFirstElement(string element_name)
         {
-            // End tags carry the same name and point to the element they closed, so the same
-            // element can appear twice in the results.
+            // Only start tags count: an end tag points at the element it closed, which its start
+            // tag gives already.
             return (from tag in internal_tags
-                    where tag.TagName == element_name.ToUpper()
+                    where tag.TagType == TagTypeCode.StartElement && tag.TagName == element_name.ToUpper()
                     select tag.Element).FirstOrDefault();
         }
 
@@ -434,7 +433,7 @@ namespace Quadezo.Library
         public HtmlElement FindLastElement(string element_name)
         {
             return (from tag in internal_tags
-                    where tag.TagName == element_name.ToUpper()
+                    where tag.TagType == TagTypeCode.StartElement && tag.TagName == element_name.ToUpper()
                     select tag.Element).LastOrDefault();
         }
 
@@ -442,14 +441,14 @@ namespace Quadezo.Library
         public List<HtmlElement> FindElements(string element_name)
         {
             return (from tag in internal_tags
-                    where tag.TagName == element_name.ToUpper()
+                    where tag.TagType == TagTypeCode.StartElement && tag.TagName == element_name.ToUpper()
                     select tag.Element).ToList();
         }
 
         public List<HtmlElement> FindElements(Func<string, bool> condition)
         {
             return (from tag in internal_tags
-                    where condition(tag.TagName)
+                    where tag.TagType == TagTypeCode.StartElement && condition(tag.TagName)
                     select tag.Element).ToList();
         }
 
@@ -458,7 +457,7 @@ namespace Quadezo.Library
             get
             {
                 return (from tag in internal_tags
-                        where tag.TagName == "A"
+                        where tag.TagType == TagTypeCode.StartElement && tag.TagName == "A"
                         select tag.Element).ToList();
             }
         }
