@@ -22,8 +22,8 @@ namespace Quadezo.Library
             var request = base.GetWebRequest(address);
             // A null Timeout keeps the request's default timeout.
             request.Timeout = Timeout.HasValue ? Timeout.Value : request.Timeout;
-            // The content type is always assigned, even when it is null.
-            request.ContentType = this.ContentType;
+            // A null ContentType keeps the request's own content type.
+            request.ContentType = this.ContentType ?? request.ContentType;
             return request;
         }
     }

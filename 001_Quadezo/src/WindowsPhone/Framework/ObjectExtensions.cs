@@ -15,13 +15,11 @@ namespace Quadezo.WindowsPhone.Framework
         /// <returns></returns>
         public static byte[] ToBytes(this object obj)
         {
-            // GetBuffer returns the whole internal buffer, which can be longer than the data
-            // written and padded with zero bytes at the end.
             MemoryStream memStream = new MemoryStream();
             DataContractSerializer serializer = new
              DataContractSerializer(obj.GetType());
             serializer.WriteObject(memStream, obj);
-            return memStream.GetBuffer();
+            return memStream.ToArray();
         }
 
         /// <summary>
