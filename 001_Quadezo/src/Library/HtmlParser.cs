@@ -422,31 +422,25 @@ namespace Quadezo.Library
         /// </summary>
         public HtmlElement FindFirstElement(string element_name)
         {
-            // Only start tags count: an end tag points at the element it closed, which its start
-            // tag gives already.
-            return (from tag in internal_tags
-                    where tag.TagType == TagTypeCode.StartElement && tag.TagName == element_name.ToUpper()
-                    select tag.Element).FirstOrDefault();
+            return FindElements(element_name).FirstOrDefault();
         }
 
 
         public HtmlElement FindLastElement(string element_name)
         {
-            return (from tag in internal_tags
-                    where tag.TagType == TagTypeCode.StartElement && tag.TagName == element_name.ToUpper()
-                    select tag.Element).LastOrDefault();
+            return FindElements(element_name).LastOrDefault();
         }
 
 
         public List<HtmlElement> FindElements(string element_name)
         {
-            return (from tag in internal_tags
-                    where tag.TagType == TagTypeCode.StartElement && tag.TagName == element_name.ToUpper()
-                    select tag.Element).ToList();
+            return FindElements(name => name == element_name.ToUpper());
         }
 
         public List<HtmlElement> FindElements(Func<string, bool> condition)
         {
+            // Only start tags count: an end tag points at the element it closed, which its start
+            // tag gives already.
             return (from tag in internal_tags
                     where tag.TagType == TagTypeCode.StartElement && condition(tag.TagName)
                     select tag.Element).ToList();
@@ -456,9 +450,7 @@ namespace Quadezo.Library
         {
             get
             {
-                return (from tag in internal_tags
-                        where tag.TagType == TagTypeCode.StartElement && tag.TagName == "A"
-                        select tag.Element).ToList();
+                return FindElements("a");
             }
         }
 
