@@ -8,7 +8,7 @@ namespace Tests
 {
     public class HtmlParserTests
     {
-        const string Page = "<html><head><title>The title</title><script>if (a < b) { x = '<p>'; }</script></head>" +
+        const string Page = "<!DOCTYPE html>\n<html><head><title>The title</title><script>if (a < b) { x = '<p>'; }</script></head>" +
             "<body><!-- a note --><div class=\"nav\" id=\"top\"><a class=\"nav\" href=\"Page.html?a=b\">Home</a>" +
             "<a href=\"href.html\">Two <b>bold</b></a><br/></div><p>Last</p></body></html>";
 
@@ -44,9 +44,9 @@ namespace Tests
         }
 
         [Fact]
-        public void AMismatchedEndTagClosesTheTagsLeftOpen()
+        public void AMismatchedEndTagClosesTheTagsLeftOpenAndAStrayOneNothing()
         {
-            var doc = new HtmlDocument("<div><p><b>bold<i>both</p><span>after</span></div>");
+            var doc = new HtmlDocument("<div><p><b>bold<i>both</p></table><span>after</span></div></div>");
             var div = doc.DocumentElement;
             Assert.Equal(new[] { "P", "SPAN" }, div.Children.Select(c => c.ElementName));
             var p = div.Children[0];

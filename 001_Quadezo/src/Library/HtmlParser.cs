@@ -267,8 +267,8 @@ namespace Quadezo.Library
                 {
                     case TagTypeCode.StartElement:
                         {
-                            // The first start tag becomes the root. Text or an end tag before any
-                            // start tag leaves current null, so it fails.
+                            // The first start tag becomes the root. Text before it has no parent
+                            // and is passed over.
                             if (current == null)
                             {
                                 current = new HtmlElement(tag);
@@ -292,8 +292,9 @@ namespace Quadezo.Library
                         break;
                     case TagTypeCode.StopElement:
                         {
-                            // An empty stack throws here when there are more end tags than open
-                            // start tags.
+                            // An end tag with no open start tag of its name closes nothing.
+                            if (!stack.Any(open => open.TagName.ToLower().Trim() == tag.TagName.ToLower().Trim()))
+                                break;
                             Tag start_tag = stack.Pop();
                             Action close_element = null;
                             close_element = () =>
@@ -322,7 +323,8 @@ namespace Quadezo.Library
                         {
                             var element = new HtmlElement(tag);
                             element.Document = this;
-                            current.AddChildElement(element);
+                            if (current != null)
+                                current.AddChildElement(element);
                         }
                         break;
                 }
@@ -332,8 +334,8 @@ namespace Quadezo.Library
         }
 
         /// <summary>
-        /// Splits the raw text into tag and text strings, while dropping comments and the contents
-        /// of script blocks.
+        /// Splits the raw text into tag and text strings, while dropping comments, the doctype
+        /// and other declarations, and the contents of script blocks.
         /// </summary>
         private List<Tag> Prepare(string text)
         {
@@ -398,8 +400,8 @@ namespace Quadezo.Library
                             // open comment, unless it closes in the same tag
                             else if (_string_tag.ToLower().StartsWith("<!--"))
                                 in_comment = !_string_tag.EndsWith("-->");
-                            // tag not in comment or script
-                            else if (!in_script && !in_comment && !string.IsNullOrEmpty(string_tag.Trim()))
+                            // tag not in comment or script, nor a declaration
+                            else if (!in_script && !in_comment && !_string_tag.StartsWith("<!") && !string.IsNullOrEmpty(string_tag.Trim()))
                                 tags.Enqueue(_string_tag.Trim());
                         }
                         queue.Clear();
