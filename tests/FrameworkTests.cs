@@ -24,7 +24,8 @@ namespace Tests
                 var chunks = file.ChunkFileAsEnumerable(2, () => completed++).Select(c => c.ToArray()).ToList();
                 Assert.Equal(new byte[] { 1, 2 }, chunks[0]);
                 Assert.Equal(new byte[] { 3, 4 }, chunks[1]);
-                Assert.Equal(5, chunks[2][0]);
+                Assert.Equal(new byte[] { 5 }, chunks[2]);
+                Assert.Equal(3, chunks.Count);
                 Assert.Equal(1, completed);
                 Assert.False(file.CanRead);
 

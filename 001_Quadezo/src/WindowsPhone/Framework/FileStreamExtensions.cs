@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace Quadezo.WindowsPhone.Framework
 {
     public static class FileStreamExtensions
     {
         /// <summary>
-        /// The same array is yielded on every step and refilled in place, so a caller must copy it
-        /// before advancing.
+        /// The same array is yielded on every full step and refilled in place, so a caller must copy
+        /// it before advancing. A shorter last chunk comes in an array of its own.
         /// </summary>
         public static IEnumerator<byte[]> ChunkFile(this FileStream file, int buffer_size)
         {
@@ -17,7 +18,8 @@ namespace Quadezo.WindowsPhone.Framework
             do
             {
                 read_count = file.Read(buffer, 0, buffer.Length);
-                yield return buffer;
+                if (read_count != 0)
+                    yield return read_count == buffer.Length ? buffer : buffer.Take(read_count).ToArray();
             }
             while (read_count != 0);
             
@@ -32,7 +34,8 @@ namespace Quadezo.WindowsPhone.Framework
             do
             {
                 read_count = file.Read(buffer, 0, buffer.Length);
-                yield return buffer;
+                if (read_count != 0)
+                    yield return read_count == buffer.Length ? buffer : buffer.Take(read_count).ToArray();
             }
             while (read_count != 0);
 
@@ -46,7 +49,8 @@ namespace Quadezo.WindowsPhone.Framework
             do
             {
                 read_count = file.Read(buffer, 0, buffer.Length);
-                yield return buffer;
+                if (read_count != 0)
+                    yield return read_count == buffer.Length ? buffer : buffer.Take(read_count).ToArray();
             }
             while (read_count != 0);
 
