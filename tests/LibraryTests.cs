@@ -64,6 +64,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SendsOneAfterAnotherToTheSameChannel()
+        {
+            // Two sends of each kind, then one more: a kind that held on to its replies would use up
+            // the two connections allowed to one host, and the send after it would time out.
+            using (var server = new LocalServer(requests: 7))
+            {
+                for (var round = 0; round < 2; round++)
+                {
+                    Assert.True(PushNotificationSender.SendToastNotification(server.Url, "a", "b"));
+                    Assert.True(PushNotificationSender.SendTileNotification(server.Url, round, "t"));
+                    Assert.True(PushNotificationSender.SendRawNotification(server.Url, new byte[] { 1 }));
+                }
+                Assert.True(PushNotificationSender.SendToastNotification(server.Url, "a", "b"));
+            }
+        }
+
+        [Fact]
         public void ReturnsFalseWhenTheChannelDoesNotAnswerOk()
         {
             using (var server = new LocalServer(404))

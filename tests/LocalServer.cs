@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 namespace Tests
 {
     /// <summary>
-    /// An HttpListener on 127.0.0.1 that answers one request with the given status and body, and
-    /// keeps the headers and body of the request it got.
+    /// An HttpListener on 127.0.0.1 that answers the given number of requests with the given status
+    /// and body, and keeps the headers and body of the last request it got.
     /// </summary>
     sealed class LocalServer : IDisposable
     {
@@ -19,19 +19,23 @@ namespace Tests
 
         public string Url { get; private set; }
 
-        public LocalServer(int status = 200, string body = "")
+        public LocalServer(int status = 200, string body = "", int requests = 1)
         {
             Url = FreeUrl();
             _listener.Prefixes.Add(Url);
             _listener.Start();
             _received = Task.Run(() =>
             {
-                var context = _listener.GetContext();
-                var request = Tuple.Create(context.Request.Headers, new StreamReader(context.Request.InputStream).ReadToEnd());
-                context.Response.StatusCode = status;
-                var bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                Tuple<NameValueCollection, string> request = null;
+                for (var i = 0; i < requests; i++)
+                {
+                    var context = _listener.GetContext();
+                    request = Tuple.Create(context.Request.Headers, new StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.StatusCode = status;
+                    var bytes = Encoding.UTF8.GetBytes(body);
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
                 return request;
             });
         }

@@ -52,27 +52,28 @@ namespace Quadezo.Library.WindowsPhone
                 var notificationMessageLength = sendNotificationRequest.ContentLength;
 
                 // Use the response object to check the HTTP response from the push service
-                HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse();
-
-                // Check the response status from the push service
-                HttpStatusCode statusCode = response.StatusCode;
-                // A 200 reply still carries status headers that may say the message was dropped or
-                // the subscription expired. They are read here but do not affect the result.
-                if (statusCode == HttpStatusCode.OK)
+                using (HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse())
                 {
-                    // X-NotificationStatus - Received, Dropped, QueueFull, Suppressed
-                    var notificationStatus = response.Headers["X-NotificationStatus"];
+                    // Check the response status from the push service
+                    HttpStatusCode statusCode = response.StatusCode;
+                    // A 200 reply still carries status headers that may say the message was dropped or
+                    // the subscription expired. They are read here but do not affect the result.
+                    if (statusCode == HttpStatusCode.OK)
+                    {
+                        // X-NotificationStatus - Received, Dropped, QueueFull, Suppressed
+                        var notificationStatus = response.Headers["X-NotificationStatus"];
 
-                    // X-SubscriptionStatus - Active, Expired
-                    var notificationSubscriptionStatus = response.Headers["X-SubscriptionStatus"];
+                        // X-SubscriptionStatus - Active, Expired
+                        var notificationSubscriptionStatus = response.Headers["X-SubscriptionStatus"];
 
-                    // X-DeviceConnectionStatus - Connected, InActive or Temporarily Connected
-                    var deviceConnectionStatus = response.Headers["X-DeviceConnectionStatus"];
+                        // X-DeviceConnectionStatus - Connected, InActive or Temporarily Connected
+                        var deviceConnectionStatus = response.Headers["X-DeviceConnectionStatus"];
 
-                    return true;
+                        return true;
+                    }
+
+                    return false;
                 }
-
-                return false;
             }
             catch (Exception ex)
             {
@@ -122,25 +123,26 @@ namespace Quadezo.Library.WindowsPhone
                 var notificationMessageLength = sendNotificationRequest.ContentLength;
 
                 // Use the response object to check the HTTP response from the push service
-                HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse();
-
-                // Check the response status from the push service
-                HttpStatusCode statusCode = response.StatusCode;
-                if (statusCode == HttpStatusCode.OK)
+                using (HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse())
                 {
-                    // X-NotificationStatus - Received, Dropped, QueueFull, Suppressed
-                    var notificationStatus = response.Headers["X-NotificationStatus"];
+                    // Check the response status from the push service
+                    HttpStatusCode statusCode = response.StatusCode;
+                    if (statusCode == HttpStatusCode.OK)
+                    {
+                        // X-NotificationStatus - Received, Dropped, QueueFull, Suppressed
+                        var notificationStatus = response.Headers["X-NotificationStatus"];
 
-                    // X-SubscriptionStatus - Active, Expired
-                    var notificationSubscriptionStatus = response.Headers["X-SubscriptionStatus"];
+                        // X-SubscriptionStatus - Active, Expired
+                        var notificationSubscriptionStatus = response.Headers["X-SubscriptionStatus"];
 
-                    // X-DeviceConnectionStatus - Connected, InActive or Temporarily Connected
-                    var deviceConnectionStatus = response.Headers["X-DeviceConnectionStatus"];
+                        // X-DeviceConnectionStatus - Connected, InActive or Temporarily Connected
+                        var deviceConnectionStatus = response.Headers["X-DeviceConnectionStatus"];
 
-                    return true;
+                        return true;
+                    }
+
+                    return false;
                 }
-
-                return false;
             }
             catch (Exception ex)
             {
@@ -174,25 +176,26 @@ namespace Quadezo.Library.WindowsPhone
                 var notificationMessageLength = sendNotificationRequest.ContentLength;
 
                 // Use the response object to check the HTTP response from the push service
-                HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse();
-
-                // Check the response status from the push service
-                HttpStatusCode statusCode = response.StatusCode;
-                if (statusCode == HttpStatusCode.OK)
+                using (HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse())
                 {
-                    // X-NotificationStatus - Received, Dropped, QueueFull, Suppressed
-                    var notificationStatus = response.Headers["X-NotificationStatus"];
+                    // Check the response status from the push service
+                    HttpStatusCode statusCode = response.StatusCode;
+                    if (statusCode == HttpStatusCode.OK)
+                    {
+                        // X-NotificationStatus - Received, Dropped, QueueFull, Suppressed
+                        var notificationStatus = response.Headers["X-NotificationStatus"];
 
-                    // X-SubscriptionStatus - Active, Expired
-                    var notificationSubscriptionStatus = response.Headers["X-SubscriptionStatus"];
+                        // X-SubscriptionStatus - Active, Expired
+                        var notificationSubscriptionStatus = response.Headers["X-SubscriptionStatus"];
 
-                    // X-DeviceConnectionStatus - Connected, InActive or Temporarily Connected
-                    var deviceConnectionStatus = response.Headers["X-DeviceConnectionStatus"];
+                        // X-DeviceConnectionStatus - Connected, InActive or Temporarily Connected
+                        var deviceConnectionStatus = response.Headers["X-DeviceConnectionStatus"];
 
-                    return true;
+                        return true;
+                    }
+
+                    return false;
                 }
-
-                return false;
             }
             catch (Exception ex)
             {
