@@ -17,13 +17,11 @@ namespace Quadezo.WindowsPhone.Framework
         {
             // CreateFile replaces any existing file with the same name. The text is written as
             // UTF-8 with no byte order mark.
-            IsolatedStorageFileStream stream = file.CreateFile(file_name);
-
-            var bytes = Encoding.UTF8.GetBytes(text);
-            stream.Write(bytes, 0, bytes.Length);
-
-            // The stream stays open if Write throws, because Close is not in a finally block.
-            stream.Close();
+            using (IsolatedStorageFileStream stream = file.CreateFile(file_name))
+            {
+                var bytes = Encoding.UTF8.GetBytes(text);
+                stream.Write(bytes, 0, bytes.Length);
+            }
         }
 
         /// <summary>
@@ -34,12 +32,8 @@ namespace Quadezo.WindowsPhone.Framework
         /// <param name="bytes"></param>
         public static void WriteAllBytes(this IsolatedStorageFile file, string file_name, byte[] bytes)
         {
-            IsolatedStorageFileStream stream = file.CreateFile(file_name);
-
-            stream.Write(bytes, 0, bytes.Length);
-
-            stream.Close();
-
+            using (IsolatedStorageFileStream stream = file.CreateFile(file_name))
+                stream.Write(bytes, 0, bytes.Length);
         }
 
         /// <summary>
