@@ -92,9 +92,8 @@ namespace VoiceRecorder.SyncServer
             {
                 throw new ArgumentException("The file name must refer to a file inside the sync folder.", "file_name");
             }
-            var fs = File.Open(fullPath, mode);
-            fs.Write(data, 0, data.Length);
-            fs.Close();
+            using (var fs = File.Open(fullPath, mode))
+                fs.Write(data, 0, data.Length);
         }
 
         public void SetSyncFolder(string folder)
