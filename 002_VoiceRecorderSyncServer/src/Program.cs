@@ -96,8 +96,13 @@ namespace VoiceRecorder.SyncServer
                 fs.Write(data, 0, data.Length);
         }
 
+        // A client may move the sync folder only to a folder inside the one it is in now.
         public void SetSyncFolder(string folder)
         {
+            if (!(Path.GetFullPath(folder) + @"\").StartsWith(Path.GetFullPath(_folder + @"\"), StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ArgumentException("The folder must be inside the sync folder.", "folder");
+            }
             CurrentConfig.RootFolder = folder;
         }
 
