@@ -70,7 +70,7 @@ namespace Tests
         {
             var time = new TimeSpan(0, 14, 4, 5, 7);
             Assert.Equal("14:04:05", time.ToFormatedString());
-            Assert.Equal("2:04:05", time.ToFormatedString(false));
+            Assert.Equal("02:04:05", time.ToFormatedString(false));
             Assert.Equal("09:30:00", new TimeSpan(9, 30, 0).ToFormatedString(false));
 
             var culture = CultureInfo.CurrentCulture;
