@@ -10,7 +10,7 @@ namespace VoiceRecorder.SyncServer
         public InformationWindow(string message)
         {
             InitializeComponent();
-            Loaded += ConfigWindow_Loaded;
+            Loaded += InformationWindow_Loaded;
             txt_message.Text = message;
         }
 
@@ -37,7 +37,7 @@ namespace VoiceRecorder.SyncServer
             }
         }
 
-        void ConfigWindow_Loaded(object sender, RoutedEventArgs e)
+        void InformationWindow_Loaded(object sender, RoutedEventArgs e)
         {
             DisplayConfigInfo();
         }
