@@ -49,8 +49,6 @@ namespace Quadezo.Library.WindowsPhone
                 using (Stream requestStream = sendNotificationRequest.GetRequestStream())
                     requestStream.Write(notificationMessage, 0, notificationMessage.Length);
 
-                var notificationMessageLength = sendNotificationRequest.ContentLength;
-
                 // Use the response object to check the HTTP response from the push service
                 using (HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse())
                 {
@@ -120,8 +118,6 @@ namespace Quadezo.Library.WindowsPhone
                 using (Stream requestStream = sendNotificationRequest.GetRequestStream())
                     requestStream.Write(notificationMessage, 0, notificationMessage.Length);
 
-                var notificationMessageLength = sendNotificationRequest.ContentLength;
-
                 // Use the response object to check the HTTP response from the push service
                 using (HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse())
                 {
@@ -172,8 +168,6 @@ namespace Quadezo.Library.WindowsPhone
                 // Write the raw payload as a byte array into request body
                 using (Stream requestStream = sendNotificationRequest.GetRequestStream())
                     requestStream.Write(data, 0, data.Length);
-
-                var notificationMessageLength = sendNotificationRequest.ContentLength;
 
                 // Use the response object to check the HTTP response from the push service
                 using (HttpWebResponse response = (HttpWebResponse)sendNotificationRequest.GetResponse())

@@ -42,7 +42,6 @@ namespace Quadezo.WindowsPhone.Framework
             // trimmed off here.
             var stringData = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             var str = stringData.Trim('\0');
-            var dataBytes = Encoding.UTF8.GetBytes(str);
             return str.Trim();
         }
 
