@@ -13,17 +13,14 @@ namespace VoiceRecorder.SyncServer
         }
         public void Save()
         {
-            var s = ObjectExtensions.SerializeToString(this);
-            File.WriteAllText("serverconfig.xml", s);
+            File.WriteAllText("serverconfig.xml", ObjectExtensions.SerializeToString(this));
         }
 
         public static ServerConfiguration Load()
         {
             if (File.Exists("serverconfig.xml"))
             {
-                var s = File.ReadAllText("serverconfig.xml");
-                var r = s.Deserialize<ServerConfiguration>();
-                return r;
+                return File.ReadAllText("serverconfig.xml").Deserialize<ServerConfiguration>();
             }
             else
             {

@@ -248,8 +248,7 @@ namespace Quadezo.Library
         public HtmlDocument(string text)
         {
             this.internal_tags = this.Prepare(text);
-            var element = CreateElementsFromTags();
-            this.DocumentElement = element;
+            this.DocumentElement = CreateElementsFromTags();
         }
 
         /// <summary>

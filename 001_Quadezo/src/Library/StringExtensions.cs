@@ -39,8 +39,7 @@ namespace Quadezo.Library
                 {
                     if (!enclosed)
                     {
-                        string str = new string(queue.ToArray());
-                        result.Add(str);
+                        result.Add(new string(queue.ToArray()));
                         queue.Clear();
                     }
                     else
@@ -50,8 +49,7 @@ namespace Quadezo.Library
             }
             // The last piece is always added, so empty text yields one empty string and a trailing
             // separator yields a trailing empty string.
-            var s = new string(queue.ToArray());
-            result.Add(s);
+            result.Add(new string(queue.ToArray()));
             queue.Clear();
             return result.ToArray();
         }

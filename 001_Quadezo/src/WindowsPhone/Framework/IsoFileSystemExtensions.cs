@@ -54,8 +54,7 @@ namespace Quadezo.WindowsPhone.Framework
 
             stream.Close();
             
-            var txt = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-            return txt;
+            return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
         }
 
         /// <summary>

@@ -57,8 +57,7 @@ namespace Quadezo.WindowsPhone.Framework
             // type T. Otherwise ReadObject throws.
             MemoryStream mem_stream = new MemoryStream(Encoding.UTF8.GetBytes(str));
             DataContractSerializer ser = new DataContractSerializer(typeof(T));
-            var obj = ser.ReadObject(mem_stream);
-            return (T)obj;
+            return (T)ser.ReadObject(mem_stream);
         }
     }
 }

@@ -33,8 +33,7 @@ namespace Quadezo.WindowsPhone.Framework
         public static string ToFormatedString(this DateTime date)
         {
             // Seconds and milliseconds are padded to two digits at least, so 5 seconds shows as ".05".
-            string str = date.ToShortTimeString() + "." + date.TimeOfDay.Seconds.ToString("00") + "." + date.TimeOfDay.Milliseconds.ToString("00");
-            return str;
+            return date.ToShortTimeString() + "." + date.TimeOfDay.Seconds.ToString("00") + "." + date.TimeOfDay.Milliseconds.ToString("00");
         }
     }
 }
