@@ -24,15 +24,15 @@ namespace VoiceRecorder.SyncServer
             }
             else
             {
-                var sr = new ServerConfiguration();
+                var config = new ServerConfiguration();
                 var p = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
                 var f = Path.Combine(p, @"VoiceRecorder");
                 if (!Directory.Exists(f))
                 {
                     Directory.CreateDirectory(f);
                 }
-                sr.RootFolder = f;
-                return sr;
+                config.RootFolder = f;
+                return config;
             }
         }
     }
