@@ -378,9 +378,9 @@ namespace Quadezo.Library
 
                         if (!string.IsNullOrEmpty(string_tag.Trim()))
                         {
-                            var _string_tag = string_tag.Trim();
+                            var trimmed_tag = string_tag.Trim();
                             // close script
-                            if (in_script && _string_tag.ToLower().StartsWith("/script>"))
+                            if (in_script && trimmed_tag.ToLower().StartsWith("/script>"))
                             {
                                 in_script = false;
                                 queue.Clear();
@@ -394,14 +394,14 @@ namespace Quadezo.Library
                                 continue;
                             }
                             // open script
-                            else if (_string_tag.ToLower().StartsWith("<script"))
+                            else if (trimmed_tag.ToLower().StartsWith("<script"))
                                 in_script = true;
                             // open comment, unless it closes in the same tag
-                            else if (_string_tag.ToLower().StartsWith("<!--"))
-                                in_comment = !_string_tag.EndsWith("-->");
+                            else if (trimmed_tag.ToLower().StartsWith("<!--"))
+                                in_comment = !trimmed_tag.EndsWith("-->");
                             // tag not in comment or script, nor a declaration
-                            else if (!in_script && !in_comment && !_string_tag.StartsWith("<!") && !string.IsNullOrEmpty(string_tag.Trim()))
-                                tags.Enqueue(_string_tag.Trim());
+                            else if (!in_script && !in_comment && !trimmed_tag.StartsWith("<!") && !string.IsNullOrEmpty(string_tag.Trim()))
+                                tags.Enqueue(trimmed_tag);
                         }
                         queue.Clear();
 
