@@ -225,7 +225,7 @@ namespace Quadezo.Library
 
         public static void Load(string url_string, Action<HtmlDocument> load_handler)
         {
-            var web = new System.Net.WebClient() { };
+            var web = new WebClient();
             // Event handler for completed functions
             web.DownloadStringCompleted += (sender, e) =>
             {
