@@ -14,7 +14,7 @@ namespace VoiceRecorder.SyncServer
     public class Program : ISyncServer
     {
         static ConfigWindow _config;
-        string _folder = CurrentConfig.RootFolder;
+        string _folder;
         internal static ServerConfiguration CurrentConfig
         {
             get;
@@ -40,11 +40,11 @@ namespace VoiceRecorder.SyncServer
                 CurrentConfig = ServerConfiguration.Load();
                 new TaskbarIconHost();
                 ServiceHost serviceHost = new ServiceHost(typeof(Program));
-                ServiceMetadataBehavior smb = new ServiceMetadataBehavior();
+                ServiceMetadataBehavior smb = new ServiceMetadataBehavior
                 {
-                    smb.HttpGetEnabled = true;
-                    smb.HttpGetUrl = new Uri("http://localhost/sync/wsdl");
-                }
+                    HttpGetEnabled = true,
+                    HttpGetUrl = new Uri("http://localhost/sync/wsdl")
+                };
                 serviceHost.Description.Behaviors.Add(smb);
                 BasicHttpBinding interopBinding = new BasicHttpBinding(BasicHttpSecurityMode.None);
                 interopBinding.MaxBufferSize = int.MaxValue;
